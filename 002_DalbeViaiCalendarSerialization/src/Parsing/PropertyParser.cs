@@ -95,7 +95,8 @@ internal class PropertyParser : AbstractParser
                 case PropertyParserState.QuotedParameterValue:
                     if (ch == '"')
                     {
-                        currentParameter.Value.Add(ExtractBuffer());
+                        // The quoted text stays in the buffer until the ',', ';' or ':' that
+                        // follows, so it is added once.
                         state = PropertyParserState.ParameterValue;
                     }
                     else
