@@ -250,8 +250,8 @@ namespace DalbeVia.iCalendar.Serialization
                 }
                 var td = new DateTime();
                 // A positive occurrence is passed as the week number. A negative one is added to
-                // 5, so -1 becomes week 4.
-                return TimeZoneInfo.TransitionTime.CreateFloatingDateRule(td.Add(standard.Start.Value.TimeOfDay), standard.Recurrences.ByMonth[0], ocurrence > 0 ? ocurrence : 5 + ocurrence, day);
+                // 6, so -1 becomes week 5, which TransitionTime takes as the last.
+                return TimeZoneInfo.TransitionTime.CreateFloatingDateRule(td.Add(standard.Start.Value.TimeOfDay), standard.Recurrences.ByMonth[0], ocurrence > 0 ? ocurrence : 6 + ocurrence, day);
             }
         }
 

@@ -64,6 +64,7 @@ public static class TreeReaderExtensions
             {
                 timeZone = new TimeZone()
                 {
+                    Tzid = tzId,
                     TimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(tzId)
                 };
             }
@@ -79,6 +80,7 @@ public static class TreeReaderExtensions
             {
                 timeZone = new TimeZone()
                 {
+                    Tzid = tzId,
                     TimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(windowsId)
                 };
             }

@@ -131,4 +131,33 @@ public class SerilaizerTests
         Assert.Contains("\r\nDTSTART;VALUE=DATE:20240801\r\n", text);
         Assert.EndsWith("END:VEVENT\r\nEND:VCALENDAR\r\n", text);
     }
+
+    [Fact]
+    public void Deserialize_AddsASystemZoneOnceUnderItsId()
+    {
+        var calendar = Read(Calendar("""
+            BEGIN:VEVENT
+            DTSTART;TZID=Europe/Berlin:20240715T100000
+            DTEND;TZID=Europe/Berlin:20240715T110000
+            END:VEVENT
+            """));
+
+        Assert.Equal("Europe/Berlin", Assert.Single(calendar.TimeZones).Tzid);
+        Assert.Equal(new DateTime(2024, 7, 15, 8, 0, 0), calendar.Events[0].Start);
+        Assert.Equal(calendar.TimeZones.Count, Read(Write(calendar)).TimeZones.Count);
+    }
+
+    [Fact]
+    public void Deserialize_StartsDaylightTimeOnTheLastSundayOfAZoneRule()
+    {
+        var calendar = Read(Calendar(Zone + "\n" + """
+            BEGIN:VEVENT
+            DTSTART;TZID=My Zone:20240328T100000
+            DTEND;TZID=My Zone:20240115T100000
+            END:VEVENT
+            """));
+
+        Assert.Equal(new DateTime(2024, 3, 28, 9, 0, 0), calendar.Events[0].Start);
+        Assert.Equal(new DateTime(2024, 1, 15, 9, 0, 0), calendar.Events[0].End);
+    }
 }
