@@ -32,7 +32,7 @@ namespace DalbeVia.iCalendar.Serialization
         /// <returns></returns>
         public static List<CalendarDav> Deserialize(string filename)
         {
-            var p = new CalendarTreeParser(filename);
+            using var p = new CalendarTreeParser(filename);
             p.Parse();
             var elements= p.Result;
             var calendars = TreeReader.Read(elements);

@@ -353,8 +353,9 @@ public static class TreeReaderExtensions
                         rec.Frequency = EnumSerializer<Frequencies>.GetValue(field.Value[0]);
                         break;
                     case "UNTIL":
-                        // UNTIL is read without a zone, so a value without Z stays as written.
-                        rec.Until = field.Value[0].AsDateTime(false);
+                        // UNTIL is read without a zone, so a value without Z stays as written; a
+                        // plain date (YYYYMMDD) is read as a date.
+                        rec.Until = field.Value[0].AsDateTime(field.Value[0].Length == 8);
                         break;
                     case "COUNT":
                         rec.Count = field.AsInteger();

@@ -43,6 +43,7 @@ public class SerilaizerTests
         UID:ev2@example.com
         DTSTART;VALUE=DATE:20240801
         SUMMARY:Holiday
+        RRULE:FREQ=DAILY;UNTIL=20240805
         END:VEVENT
         """;
 
@@ -88,6 +89,7 @@ public class SerilaizerTests
         Assert.True(allDay.StartDateWithoutTime);
         Assert.Equal(new DateTime(2024, 8, 1), allDay.Start);
         Assert.Null(allDay.End);
+        Assert.Equal(new DateTime(2024, 8, 5), allDay.RRule!.Until);
     }
 
     [Fact]
@@ -102,8 +104,10 @@ public class SerilaizerTests
     }
 
     [Fact]
-    public void Deserialize_RejectsAnEndThatDoesNotMatchItsBegin()
+    public void Deserialize_MatchesEachEndToItsBeginInAnyCase()
     {
+        Assert.Single(Serilaizer.Deserialize(new StringReader("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nend:vcalendar")));
+
         var text = "BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nUID:1\r\nEND:VTODO\r\nEND:VCALENDAR\r\n";
 
         var error = Assert.Throws<ParseException>(() => Serilaizer.Deserialize(new StringReader(text)));

@@ -37,7 +37,7 @@ public abstract class AbstractParser : IDisposable
         return new string(_buffer, 0, length);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         ArrayPool<char>.Shared.Return(_buffer);
     }

@@ -15,11 +15,24 @@ public class CalendarTreeParser : AbstractParser
         _reader = reader;
     }
 
+    private readonly bool _ownsReader;
+
     /// <summary>
-    /// The stream opened here is never disposed by the parser.
+    /// The file opened here is closed when the parser is disposed.
     /// </summary>
     public CalendarTreeParser(string fileName) : this(new FileStream(fileName, FileMode.Open))
     {
+        _ownsReader = true;
+    }
+
+    public override void Dispose()
+    {
+        if (_ownsReader)
+        {
+            _reader.Dispose();
+        }
+
+        base.Dispose();
     }
 
     /// <summary>
@@ -73,7 +86,7 @@ public class CalendarTreeParser : AbstractParser
             var endNodeName = ExtractBuffer();
             // A closing name that does not match the open node is ignored here rather than raising
             // an error.
-            if (_stack.Count > 0 && _stack.Peek().Name == endNodeName)
+            if (_stack.Count > 0 && _stack.Peek().Name.Equals(endNodeName, StringComparison.OrdinalIgnoreCase))
             {
                 _result.Add(_stack.Pop());
             }

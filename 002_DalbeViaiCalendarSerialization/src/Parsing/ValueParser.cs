@@ -168,9 +168,11 @@ namespace DalbeVia.iCalendar.Serialization.Parsing
 
             switch (vs)
             {
-                // A name never followed by '=' was a plain value.
+                // A name never followed by '=' was a plain value; a trailing lone backslash is
+                // dropped.
                 case ValueParserState.Name:
                 case ValueParserState.Value:
+                case ValueParserState.Slash:
                     property.Value = lineValues;
                     break;
 
