@@ -12,7 +12,7 @@ public class ApiException : Exception
 	/// <summary>
 	/// Passes a null message, so no default text from GetMessage is applied here.
 	/// </summary>
-	public ApiException(ApiStatusCode code, int errorCodes) : this(code, (string)null, null)
+	public ApiException(ApiStatusCode code, int errorCodes) : this(code, null, null)
 	{
 		this.ErrorCodes = errorCodes;
 	}
