@@ -18,7 +18,6 @@ using System.Web;
 using DalbeVia.iCalendar.Attributes;
 using DalbeVia.iCalendar.Enums;
 using TimeZoneConverter;
-using DalbeVia.iCalendar.Serialization;
 
 namespace DalbeVia.iCalendar.Serialization;
 
