@@ -53,15 +53,15 @@ namespace DalbeVia.iCalendar.Serialization
                                         // Properties without a dedicated field are kept as name,
                                         // value and parameters. Multi-valued parameters are joined
                                         // with commas.
-                                        var col = new NameValueCollection();
+                                        var parameters = new NameValueCollection();
                                         if (prop.Parameters != null)
                                         {
-                                            foreach (var coll in prop.Parameters)
+                                            foreach (var parameter in prop.Parameters)
                                             {
-                                                col.Add(coll.Name, string.Join(',', coll.Value));
+                                                parameters.Add(parameter.Name, string.Join(',', parameter.Value));
                                             }
                                         }
-                                        calendar.Properties.Add(new Tuple<string, string, NameValueCollection>(prop.Name, prop.AsString(), col));
+                                        calendar.Properties.Add(new Tuple<string, string, NameValueCollection>(prop.Name, prop.AsString(), parameters));
                                         break;
                                 }
                             }
@@ -192,14 +192,14 @@ namespace DalbeVia.iCalendar.Serialization
         /// Builds a transition from the first BYMONTH entry and either the first BYMONTHDAY entry
         /// or the first BYDAY entry. Any further entries are ignored.
         /// </summary>
-        private static TimeZoneInfo.TransitionTime GetTransitionTime(Components.TimeZone.TimeZoneDetail standard)
+        private static TimeZoneInfo.TransitionTime GetTransitionTime(Components.TimeZone.TimeZoneDetail detail)
         {
-            if (standard.Recurrences.ByMonthDay?.Length > 0)
+            if (detail.Recurrences.ByMonthDay?.Length > 0)
             {
                 // TransitionTime accepts only a time of day on 0001-01-01, so the DTSTART time is
                 // added to default(DateTime).
                 var td = new DateTime();
-                return TimeZoneInfo.TransitionTime.CreateFixedDateRule(td.Add(standard.Start.Value.TimeOfDay), standard.Recurrences.ByMonth[0], standard.Recurrences.ByMonthDay[0]);
+                return TimeZoneInfo.TransitionTime.CreateFixedDateRule(td.Add(detail.Start.Value.TimeOfDay), detail.Recurrences.ByMonth[0], detail.Recurrences.ByMonthDay[0]);
             }
             else
             {
@@ -207,21 +207,21 @@ namespace DalbeVia.iCalendar.Serialization
                 // occurrence digit, then a two-letter day code.
                 int startChange = 0;
                 int multiplier = 1;
-                if (standard.Recurrences.ByDay[0][0] == '-')
+                if (detail.Recurrences.ByDay[0][0] == '-')
                 {
                     startChange = 1;
                     multiplier = -1;
                 }
-                else if (standard.Recurrences.ByDay[0][0] == '+')
+                else if (detail.Recurrences.ByDay[0][0] == '+')
                 {
                     startChange = 1;
                 }
                 // Only one digit is read, and startChange moves past it to the day code. For
                 // example, "-1SU" gives -1 and "2SU" gives 2.
-                var ocurrence = (standard.Recurrences.ByDay[0][startChange++] - '0') * multiplier;
+                var occurrence = (detail.Recurrences.ByDay[0][startChange++] - '0') * multiplier;
                 var day = DayOfWeek.Monday;
                 // This is a two-character day code taken from just after the digit.
-                switch (standard.Recurrences.ByDay[0].Substring(startChange, startChange + 2 - startChange))
+                switch (detail.Recurrences.ByDay[0].Substring(startChange, 2))
                 {
                     case "MO":
                         day = DayOfWeek.Monday;
@@ -251,7 +251,7 @@ namespace DalbeVia.iCalendar.Serialization
                 var td = new DateTime();
                 // A positive occurrence is passed as the week number. A negative one is added to
                 // 6, so -1 becomes week 5, which TransitionTime takes as the last.
-                return TimeZoneInfo.TransitionTime.CreateFloatingDateRule(td.Add(standard.Start.Value.TimeOfDay), standard.Recurrences.ByMonth[0], ocurrence > 0 ? ocurrence : 6 + ocurrence, day);
+                return TimeZoneInfo.TransitionTime.CreateFloatingDateRule(td.Add(detail.Start.Value.TimeOfDay), detail.Recurrences.ByMonth[0], occurrence > 0 ? occurrence : 6 + occurrence, day);
             }
         }
 
